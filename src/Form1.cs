@@ -790,7 +790,7 @@ namespace EllaLio
                 }
             }
 
-            ExtractorPath = Process.GetCurrentProcess().MainModule.FileName;
+            ExtractorPath = Application.ExecutablePath;
             DownloaderPath = ExtractorPath;
 
             btn_sheet1.Image = imageList_SwitchMain.Images[0];
@@ -1157,7 +1157,7 @@ namespace EllaLio
 
         private void TreeView_init()
         {
-            treeView1.ForeColor = Color.FromArgb(0, 63, 58, 57);
+            treeView1.ForeColor = Color.FromArgb(255, 63, 58, 57);
             treeView1.Nodes.Clear();
 
             string years = "";
@@ -1313,13 +1313,13 @@ namespace EllaLio
             {
                 if (node.Nodes[i].Name == node.Name) //目前選取的項目
                 {
-                    node.Nodes[i].BackColor = Color.FromArgb(0, 135, 192, 34);
-                    node.Nodes[i].ForeColor = Color.FromArgb(0, 244, 253, 228);
+                    node.Nodes[i].BackColor = Color.FromArgb(255, 135, 192, 34);
+                    node.Nodes[i].ForeColor = Color.FromArgb(255, 244, 253, 228);
                 }
                 else
                 {
-                    node.Nodes[i].BackColor = Color.FromArgb(0, 255, 255, 255);
-                    node.Nodes[i].ForeColor = Color.FromArgb(0, 160, 160, 160);
+                    node.Nodes[i].BackColor = Color.FromArgb(255, 255, 255, 255);
+                    node.Nodes[i].ForeColor = Color.FromArgb(255, 160, 160, 160);
                 }
             }
             node.Expand();
@@ -2820,7 +2820,7 @@ namespace EllaLio
 
                         ProcessExtract = null;
                         File.Delete(DownloadDir + "\\Update.zip");
-                        if (Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName) == "MitaNex.exe") //開登入reset檔案後打開它
+                        if (Path.GetFileName(Application.ExecutablePath) == "MitaNex.exe") //開登入reset檔案後打開它
                         {
                             File.Copy(DownloadDir + "\\Update\\sys\\MitaNex.exe", Application.StartupPath + "\\MitaNex_.exe", true);
                             File.Copy(DownloadDir + "\\Update\\sys\\MitaNex.exe.config", Application.StartupPath + "\\MitaNex_.exe.config", true);

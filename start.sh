@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Builds and starts the program against the server stand-in (stubs/server) on 127.0.0.1:$PORT.
+# The server stops when the program exits. Needs an X display (under Xvfb: xvfb-run -a bash start.sh).
+set -e
+cd "$(dirname "$0")"
+PORT=${PORT:-8642}
+dotnet build -v q stubs/server/server.csproj
+mkdir -p "$HOME/Desktop"
+export MONO_IOMAP=all MONO_BROWSER_ENGINE=webkit http_proxy=http://127.0.0.1:$PORT
+mono stubs/server/bin/Debug/net48/server.exe "$PORT" stubs/server/root ${VERSION:-V6} &
+server=$!
+trap 'kill $server' EXIT
+mono src/bin/Debug/net48/MitaNex.exe
