@@ -42,7 +42,14 @@ namespace MitaNex.Tests
             File.WriteAllBytes(Path.Combine(big, "data.bin"), data);
             Directory.CreateDirectory(Path.Combine(Root, "home", "Desktop"));
             server = App.Server(Root, "V6", out Proxy);
-            AppDomain.CurrentDomain.ProcessExit += delegate { server.Kill(); Directory.Delete(Root, true); };
+            EventHandler stop = delegate
+            {
+                if (server.HasExited) return;
+                server.Kill();
+                Directory.Delete(Root, true);
+            };
+            AppDomain.CurrentDomain.ProcessExit += stop;
+            AppDomain.CurrentDomain.DomainUnload += stop;
         }
 
         static void Copy(string from, string to)

@@ -44,8 +44,14 @@ namespace SevenZip
                     using (FileStream iso = File.OpenRead(archiveFullName))
                     {
                         CDReader reader = new CDReader(iso, true);
-                        entries.AddRange(reader.GetDirectories("", "*.*", SearchOption.AllDirectories));
-                        entries.AddRange(reader.GetFiles("", "*.*", SearchOption.AllDirectories));
+                        foreach (string entry in reader.GetDirectories("", "*.*", SearchOption.AllDirectories))
+                        {
+                            entries.Add(IsoName(entry));
+                        }
+                        foreach (string entry in reader.GetFiles("", "*.*", SearchOption.AllDirectories))
+                        {
+                            entries.Add(IsoName(entry));
+                        }
                     }
                 }
                 else
@@ -62,6 +68,13 @@ namespace SevenZip
             }
         }
 
+        // An ISO entry ("\\dir\\name.ext;1") as a relative path of this system.
+        private static string IsoName(string entry)
+        {
+            int version = entry.LastIndexOf(';');
+            return (version > 0 ? entry.Substring(0, version) : entry).TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar);
+        }
+
         public void ExtractArchive(string directory)
         {
             if (!IsIso)
@@ -74,12 +87,12 @@ namespace SevenZip
                 CDReader reader = new CDReader(iso, true);
                 foreach (string dir in reader.GetDirectories("", "*.*", SearchOption.AllDirectories))
                 {
-                    Directory.CreateDirectory(Path.Combine(directory, dir.Replace('\\', Path.DirectorySeparatorChar)));
+                    Directory.CreateDirectory(Path.Combine(directory, IsoName(dir)));
                 }
                 foreach (string file in reader.GetFiles("", "*.*", SearchOption.AllDirectories))
                 {
                     using (Stream source = reader.OpenFile(file, FileMode.Open))
-                    using (FileStream target = File.Create(Path.Combine(directory, file.Replace('\\', Path.DirectorySeparatorChar))))
+                    using (FileStream target = File.Create(Path.Combine(directory, IsoName(file))))
                     {
                         source.CopyTo(target);
                     }
