@@ -56,7 +56,8 @@ namespace MitaNex.Tests
                 File.Delete("/tmp/old.zip");
                 App.Child("D" + App.Expired());
                 Assert.False(File.Exists("/tmp/old.zip"));
-                string target = App.Path2("book.zip");
+                string target = App.Path2("damaged.zip");
+                File.Delete(target);
                 App.Child(Download(Book, target, "0,0").Substring(0, 40));
                 Assert.False(File.Exists(target));
             });

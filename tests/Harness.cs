@@ -35,11 +35,14 @@ namespace MitaNex.Tests
                 repo = Path.GetDirectoryName(repo.TrimEnd('/'));
             }
             Copy(Path.Combine(repo, "stubs", "server", "root"), Root);
-            string big = Path.Combine(Root, "downloads.example", App.BigBook, "ebook");
-            Directory.CreateDirectory(big);
             byte[] data = new byte[48 << 20];
             new Random(7).NextBytes(data);
-            File.WriteAllBytes(Path.Combine(big, "data.bin"), data);
+            foreach (string book in new[] { App.BigBook, App.BigBook.Replace("大書", "大書二") })
+            {
+                string big = Path.Combine(Root, "downloads.example", book, "ebook");
+                Directory.CreateDirectory(big);
+                File.WriteAllBytes(Path.Combine(big, "data.bin"), data);
+            }
             Directory.CreateDirectory(Path.Combine(Root, "home", "Desktop"));
             server = App.Server(Root, "V6", out Proxy);
             EventHandler stop = delegate
@@ -101,14 +104,22 @@ namespace MitaNex.Tests
         // A clean program folder: no sys, no downloads, no children left running.
         public static void Reset()
         {
-            foreach (Process p in Process.GetProcesses().Where(p => p.ProcessName.Contains("MitaNex") && p.Id != Process.GetCurrentProcess().Id))
+            foreach (Process p in Process.GetProcesses())
             {
-                try { p.Kill(); p.WaitForExit(); } catch { }
+                try
+                {
+                    if (p.ProcessName.Contains("MitaNex") && p.Id != Process.GetCurrentProcess().Id) { p.Kill(); p.WaitForExit(); }
+                }
+                catch (InvalidOperationException)
+                {
+                    // gone already
+                }
             }
             foreach (string dir in new[] { "sys", "Download", "Update" })
             {
                 if (Directory.Exists(Path.Combine(Dir, dir))) Directory.Delete(Path.Combine(Dir, dir), true);
             }
+            foreach (string trace in new[] { "ebook-opened", "bank-opened" }) File.Delete(Path.Combine(Dir, trace));
         }
 
         public static string Path2(params string[] parts)

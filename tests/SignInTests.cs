@@ -81,7 +81,7 @@ namespace MitaNex.Tests
 
                 click(1, "國中");
                 Assert.Equal(3, tree.Nodes.Count);
-                Assert.Equal(new[] { "國中國文一上.zip", "國中國文大書.zip" }, books());
+                Assert.Equal(new[] { "國中國文一上.zip", "國中國文大書.zip", "國中國文大書二.zip" }, books());
                 click(0, "114");
                 Assert.Equal(new[] { "國中國文二下.zip" }, books());
                 click(0, "115");
