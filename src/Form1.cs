@@ -2826,7 +2826,7 @@ namespace EllaLio
                             File.Copy(DownloadDir + "\\Update\\sys\\MitaNex.exe.config", Application.StartupPath + "\\MitaNex_.exe.config", true);
                             appShortcutToDesktop(Application.StartupPath + "\\MitaNex_.exe");
                             Thread.Sleep(500);
-                            Process.Start(Application.StartupPath + "\\MitaNex_.exe");
+                            Process.Start(Path.Combine(Application.StartupPath, "MitaNex_.exe"));
                         }
                         else
                         {
@@ -2835,7 +2835,7 @@ namespace EllaLio
                             File.Copy(DownloadDir + "\\Update\\sys\\MitaNex.exe.config", Application.StartupPath + "\\MitaNex.exe.config", true);
                             appShortcutToDesktop(Application.StartupPath + "\\MitaNex.exe");
                             Thread.Sleep(500);
-                            Process.Start(Application.StartupPath + "\\MitaNex.exe");
+                            Process.Start(Path.Combine(Application.StartupPath, "MitaNex.exe"));
                         }
                     }
                 }

@@ -22,7 +22,7 @@ namespace MitaNex.Tests
             package = Path.Combine(App.Root, "downloads.example", path);
             Directory.CreateDirectory(Path.Combine(package, "sys"));
             File.Copy(App.Exe, Path.Combine(package, "sys", "MitaNex.exe"), true);
-            File.WriteAllText(Path.Combine(package, "sys", "MitaNex.exe.config"), File.ReadAllText(Config) + "<!-- V7 -->\n");
+            File.WriteAllText(Path.Combine(package, "sys", "MitaNex.exe.config"), File.ReadAllText(Config).Replace("</configuration>", "<!-- V7 --></configuration>"));
             return App.OwnServer("V7");
         }
 
@@ -50,13 +50,14 @@ namespace MitaNex.Tests
                     for (int i = 0; i < 600 && (restarted = Restarted()) == null; i++) Thread.Sleep(100);
                     Assert.True(yes.Seen);
                     Assert.NotNull(restarted);
+                    Assert.True(WaitFor(() => form.IsDisposed || !form.Visible));
+                    Assert.False(restarted.HasExited);
                     restarted.Kill();
-                    Assert.EndsWith("<!-- V7 -->\n", File.ReadAllText(Config));
+                    Assert.Contains("<!-- V7 -->", File.ReadAllText(Config));
                     Assert.True(File.Exists(App.Path2("Update", "sys", "MitaNex.exe")));
                     Assert.False(File.Exists(App.Path2("Update.zip")));
                     string shortcut = File.ReadAllText(Directory.GetFiles(Path.Combine(App.Root, "home", "Desktop"), "*.lnk").Single());
                     Assert.Contains("TargetPath=" + App.Exe, shortcut.Replace("\\MitaNex.exe", "/MitaNex.exe"));
-                    Assert.True(WaitFor(() => form.IsDisposed || !form.Visible));
                 }
                 finally
                 {
