@@ -26,7 +26,7 @@ namespace MitaNex.Tests
             Run(() =>
             {
                 App.Reset();
-                string target = App.Path2("book.zip");
+                string target = App.PathOf("book.zip");
                 File.WriteAllText(target, "an older copy");
                 Assert.Equal(0, App.Child(Download(Book, target, "0,0")));
                 Assert.Equal(App.Served(Book), File.ReadAllBytes(target));
@@ -39,7 +39,7 @@ namespace MitaNex.Tests
             Run(() =>
             {
                 App.Reset();
-                string target = App.Path2("book.zip");
+                string target = App.PathOf("book.zip");
                 byte[] served = App.Served(App.BigBook);
                 using (FileStream part = File.Create(target)) part.Write(served, 0, 1 << 20);
                 Assert.Equal(0, App.Child(Download(App.BigBook, target, "1,0")));
@@ -56,7 +56,7 @@ namespace MitaNex.Tests
                 File.Delete("/tmp/old.zip");
                 App.Child("D" + App.Expired());
                 Assert.False(File.Exists("/tmp/old.zip"));
-                string target = App.Path2("damaged.zip");
+                string target = App.PathOf("damaged.zip");
                 File.Delete(target);
                 App.Child(Download(Book, target, "0,0").Substring(0, 40));
                 Assert.False(File.Exists(target));
@@ -69,17 +69,17 @@ namespace MitaNex.Tests
             Run(() =>
             {
                 App.Reset();
-                Directory.CreateDirectory(App.Path2("Download", "Iso"));
-                string zip = App.Path2("Download", "Iso", "國中國文一上.zip"), iso = App.Path2("Download", "Iso", "國小題庫.iso");
+                Directory.CreateDirectory(App.PathOf("Download", "Iso"));
+                string zip = App.PathOf("Download", "Iso", "國中國文一上.zip"), iso = App.PathOf("Download", "Iso", "國小題庫.iso");
                 File.WriteAllBytes(zip, App.Served(Book));
                 File.WriteAllBytes(iso, App.Served("KNSHEDISC03/115/01國小/02題庫/01題庫/國小題庫.iso"));
 
-                Assert.Equal(0, App.Child(Extract(zip, App.Path2("Download", "Ebook", "國中國文一上"))));
-                Assert.True(File.Exists(App.Path2("sys", "7z.dll")));
-                Assert.Equal("國中國文一上\n", File.ReadAllText(App.Path2("Download", "Ebook", "國中國文一上", "ebook", "內容.txt")));
+                Assert.Equal(0, App.Child(Extract(zip, App.PathOf("Download", "Ebook", "國中國文一上"))));
+                Assert.True(File.Exists(App.PathOf("sys", "7z.dll")));
+                Assert.Equal("國中國文一上\n", File.ReadAllText(App.PathOf("Download", "Ebook", "國中國文一上", "ebook", "內容.txt")));
 
-                Assert.Equal(0, App.Child(Extract(iso, App.Path2("Download", "Ebook", "國小題庫"))));
-                Assert.Equal("國小題庫\n", File.ReadAllText(App.Path2("Download", "Ebook", "國小題庫", "內容.txt")));
+                Assert.Equal(0, App.Child(Extract(iso, App.PathOf("Download", "Ebook", "國小題庫"))));
+                Assert.Equal("國小題庫\n", File.ReadAllText(App.PathOf("Download", "Ebook", "國小題庫", "內容.txt")));
             });
         }
     }

@@ -20,7 +20,7 @@ namespace MitaNex.Tests
                 Assert.True(WaitFor(() => Status(form, 0) == "完成"));
                 Click(form, "btn_install", 0);
                 Assert.True(WaitFor(() => Status(form, 0) == "已安裝"));
-                string paused = App.Path2("Download", "Iso", "國中國文大書二.zip"), big = App.Path2("Download", "Iso", "國中國文大書.zip");
+                string paused = App.PathOf("Download", "Iso", "國中國文大書二.zip"), big = App.PathOf("Download", "Iso", "國中國文大書.zip");
                 Activate(form, "國中國文大書二.zip", "國中");
                 Assert.True(WaitFor(() => File.Exists(paused) && new FileInfo(paused).Length > 0, 30));
                 Click(form, "btn_install", 1);

@@ -16,7 +16,7 @@ namespace MitaNex.Tests
         const string Junior = "KNSHEDISC03/115/02國中/01國文/01電子書/國中國文一上.zip";
 
         // A double-click on the book in the catalogue; level picks 國中 first where asked.
-        public static void Activate(Form1 form, string name, string level = null)
+        internal static void Activate(Form1 form, string name, string level = null)
         {
             if (level != null)
             {
@@ -30,17 +30,17 @@ namespace MitaNex.Tests
             Call(form, "listView1_ItemActivate", list, EventArgs.Empty);
         }
 
-        public static string Status(Form1 form, int row)
+        internal static string Status(Form1 form, int row)
         {
             return Get<List<Label>>(form, "label_Status")[row].Text;
         }
 
-        public static void Click(Form1 form, string list, int row)
+        internal static void Click(Form1 form, string list, int row)
         {
             Call(form, "btn_Click", Get<List<PictureBox>>(form, list)[row], EventArgs.Empty);
         }
 
-        public static bool Shown(Form1 form, int row)
+        internal static bool Shown(Form1 form, int row)
         {
             return Get<List<Panel>>(form, "panel_Download")[row].Visible;
         }
@@ -57,7 +57,7 @@ namespace MitaNex.Tests
                 Assert.True(Get<Panel>(form, "panel_MainDownload").Visible);
                 Assert.Equal("下載中", Status(form, 0));
                 Assert.True(WaitFor(() => Status(form, 0) == "完成"));
-                Assert.Equal(App.Served(Primary), File.ReadAllBytes(App.Path2("Download", "Iso", "國小國語一上.zip")));
+                Assert.Equal(App.Served(Primary), File.ReadAllBytes(App.PathOf("Download", "Iso", "國小國語一上.zip")));
                 Assert.Equal(new[] { "國小國語一上.zip,2" }, Form1.DownloadIniList);
 
                 Activate(form, "國小國語一上.zip");
@@ -73,7 +73,7 @@ namespace MitaNex.Tests
                 App.Reset();
                 Form1 form = Start();
                 SignIn(form);
-                string file = App.Path2("Download", "Iso", "國中國文大書.zip");
+                string file = App.PathOf("Download", "Iso", "國中國文大書.zip");
                 Activate(form, "國中國文大書.zip", "國中");
                 Assert.True(WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0, 30));
                 Click(form, "btn_install", 0);
@@ -100,7 +100,7 @@ namespace MitaNex.Tests
                 Activate(form, "國小國語一上.zip");
                 Assert.True(WaitFor(() => Status(form, 0) == "完成"));
                 Click(form, "btn_delete", 0);
-                Assert.False(File.Exists(App.Path2("Download", "Iso", "國小國語一上.zip")));
+                Assert.False(File.Exists(App.PathOf("Download", "Iso", "國小國語一上.zip")));
                 Assert.False(Shown(form, 0));
                 Assert.Empty(Form1.DownloadIniList);
             });
@@ -116,7 +116,7 @@ namespace MitaNex.Tests
                 SignIn(form);
                 Activate(form, "國小國語一上.zip");
                 Assert.True(WaitFor(() => Status(form, 0) == "完成"));
-                string content = App.Path2("Download", "Ebook", "國小國語一上", "K1國語", "內容.txt");
+                string content = App.PathOf("Download", "Ebook", "國小國語一上", "K1國語", "內容.txt");
 
                 Click(form, "btn_install", 0);
                 Assert.Equal("安裝中", Status(form, 0));

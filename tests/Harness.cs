@@ -122,7 +122,7 @@ namespace MitaNex.Tests
             foreach (string trace in new[] { "ebook-opened", "bank-opened" }) File.Delete(Path.Combine(Dir, trace));
         }
 
-        public static string Path2(params string[] parts)
+        public static string PathOf(params string[] parts)
         {
             return Path.Combine(new[] { Dir }.Concat(parts).ToArray());
         }
@@ -139,7 +139,7 @@ namespace MitaNex.Tests
 
         public static string[] ReadIni(string file, string key, string iv)
         {
-            return File.ReadAllLines(Path2("sys", file)).Select(l => Form1.aesDecrypt_normal(l, key, iv)).ToArray();
+            return File.ReadAllLines(PathOf("sys", file)).Select(l => Form1.aesDecrypt_normal(l, key, iv)).ToArray();
         }
 
         // A child of the program as Form1 starts one: MitaNex.exe <mode><token>.
@@ -167,12 +167,18 @@ namespace MitaNex.Tests
                 start.EnvironmentVariables["HOME"] = Path.Combine(Fixture.Root, "home");
                 start.EnvironmentVariables["TEST_ROOT"] = Fixture.Root;
                 start.EnvironmentVariables["OLD_TOKEN"] = Fixture.OldToken + " " + Fixture.Made.Ticks;
-                using (Process process = Process.Start(start))
+                // Xvfb now and then refuses a connection made while others are being made: such a start is tried again.
+                for (int attempt = 1; ; attempt++)
                 {
-                    var output = process.StandardOutput.ReadToEndAsync();
-                    var errors = process.StandardError.ReadToEndAsync();
-                    process.WaitForExit();
-                    Assert.True(process.ExitCode == 0, output.Result + errors.Result);
+                    using (Process process = Process.Start(start))
+                    {
+                        var output = process.StandardOutput.ReadToEndAsync();
+                        var errors = process.StandardError.ReadToEndAsync();
+                        process.WaitForExit();
+                        if (process.ExitCode != 0 && attempt < 3 && (output.Result + errors.Result).Contains("Could not open display")) continue;
+                        Assert.True(process.ExitCode == 0, output.Result + errors.Result);
+                        break;
+                    }
                 }
                 return;
             }

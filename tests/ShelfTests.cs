@@ -20,10 +20,10 @@ namespace MitaNex.Tests
             App.Reset();
             foreach (string book in new[] { Junior, Bank, Primary })
             {
-                Directory.CreateDirectory(App.Path2("Download", "Ebook", Path.GetFileNameWithoutExtension(book)));
+                Directory.CreateDirectory(App.PathOf("Download", "Ebook", Path.GetFileNameWithoutExtension(book)));
             }
-            Directory.CreateDirectory(App.Path2("sys"));
-            File.WriteAllText(App.Path2("sys", "app.ini"), App.AppIni(Junior, Bank, Primary));
+            Directory.CreateDirectory(App.PathOf("sys"));
+            File.WriteAllText(App.PathOf("sys", "app.ini"), App.AppIni(Junior, Bank, Primary));
             return Start();
         }
 
@@ -64,13 +64,13 @@ namespace MitaNex.Tests
             Run(() =>
             {
                 Form1 form = Shelf();
-                Launcher(App.Path2("Download", "Ebook", "國中國文一上", "ebook", "ebook.exe"), App.Path2("ebook-opened"));
-                Launcher(App.Path2("Download", "Ebook", "國小題庫", "開啟題庫.exe"), App.Path2("bank-opened"));
+                Launcher(App.PathOf("Download", "Ebook", "國中國文一上", "ebook", "ebook.exe"), App.PathOf("ebook-opened"));
+                Launcher(App.PathOf("Download", "Ebook", "國小題庫", "開啟題庫.exe"), App.PathOf("bank-opened"));
                 Open(form, Junior);
-                Assert.True(WaitFor(() => File.Exists(App.Path2("ebook-opened"))));
-                Assert.False(File.Exists(App.Path2("bank-opened")));
+                Assert.True(WaitFor(() => File.Exists(App.PathOf("ebook-opened"))));
+                Assert.False(File.Exists(App.PathOf("bank-opened")));
                 Open(form, Bank);
-                Assert.True(WaitFor(() => File.Exists(App.Path2("bank-opened"))));
+                Assert.True(WaitFor(() => File.Exists(App.PathOf("bank-opened"))));
             });
         }
 

@@ -29,8 +29,8 @@ namespace MitaNex.Tests
                 Assert.Equal(new[] { "115", "114" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Equal(new[] { "國小", "國中" }, tree.Nodes[1].Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Equal(new[] { "國小國語一上.zip" }, Get<ListView>(form, "listView1").Items.Cast<ListViewItem>().Select(i => i.Text));
-                Assert.True(File.Exists(App.Path2("sys", "image_new", "國小國語一上.png")));
-                Assert.True(File.Exists(App.Path2("sys", "7z.dll")));
+                Assert.True(File.Exists(App.PathOf("sys", "image_new", "國小國語一上.png")));
+                Assert.True(File.Exists(App.PathOf("sys", "7z.dll")));
                 Assert.True(Get<Panel>(form, "Panel_Main").Visible);
             });
         }
@@ -54,7 +54,7 @@ namespace MitaNex.Tests
                     Assert.True(WaitFor(() => county.Seen));
                     Assert.False((bool)Get(form, "Login_OK"));
                     Assert.True(WaitFor(() => Get<PictureBox>(form, "Btn_Login").Visible));
-                    Assert.Equal(0, Get<TreeView>(form, "treeView1").Nodes.Count);
+                    Assert.Empty(Get<TreeView>(form, "treeView1").Nodes);
                 }
                 finally
                 {
@@ -144,10 +144,10 @@ namespace MitaNex.Tests
                 Assert.True(WaitFor(() => Get<WebBrowser>(form, "webBrowser1").Url.ToString().Contains("auth-logout")));
                 Call(form, "Btn_Logout_Click", null, EventArgs.Empty);
                 Assert.False((bool)Get(form, "Login_OK"));
-                Assert.Equal(0, Get<TreeView>(form, "treeView1").Nodes.Count);
+                Assert.Empty(Get<TreeView>(form, "treeView1").Nodes);
                 Assert.True(Get<Panel>(form, "Panel_Main2").Visible);
-                Assert.True(File.Exists(App.Path2("sys", "app.ini")));
-                Assert.True(File.Exists(App.Path2("sys", "DL.ini")));
+                Assert.True(File.Exists(App.PathOf("sys", "app.ini")));
+                Assert.True(File.Exists(App.PathOf("sys", "DL.ini")));
 
                 SignIn(form);
                 Assert.Equal(4, Get<TreeView>(form, "treeView1").Nodes.Count);

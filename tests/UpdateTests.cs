@@ -54,8 +54,8 @@ namespace MitaNex.Tests
                     Assert.False(restarted.HasExited);
                     restarted.Kill();
                     Assert.Contains("<!-- V7 -->", File.ReadAllText(Config));
-                    Assert.True(File.Exists(App.Path2("Update", "sys", "MitaNex.exe")));
-                    Assert.False(File.Exists(App.Path2("Update.zip")));
+                    Assert.True(File.Exists(App.PathOf("Update", "sys", "MitaNex.exe")));
+                    Assert.False(File.Exists(App.PathOf("Update.zip")));
                     string shortcut = File.ReadAllText(Directory.GetFiles(Path.Combine(App.Root, "home", "Desktop"), "*.lnk").Single());
                     Assert.Contains("TargetPath=" + App.Exe, shortcut.Replace("\\MitaNex.exe", "/MitaNex.exe"));
                 }
@@ -82,7 +82,7 @@ namespace MitaNex.Tests
                     Form1 form = Start();
                     SignIn(form);
                     Assert.True(WaitFor(() => no.Seen && !Get<System.ComponentModel.BackgroundWorker>(form, "BW_UpdateApp").IsBusy));
-                    Assert.False(Directory.Exists(App.Path2("Update")));
+                    Assert.False(Directory.Exists(App.PathOf("Update")));
                     Assert.Equal(original, File.ReadAllText(Config));
                     Assert.True(form.Visible);
                     Assert.True((bool)Get(form, "Login_OK"));
