@@ -13,11 +13,8 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
-                Activate(form, "國小國語一上.zip");
-                Assert.True(WaitFor(() => Status(form, 0) == "完成"));
+                Form1 form = SignedIn();
+                Downloaded(form, "國小國語一上.zip");
                 Click(form, "btn_install", 0);
                 Assert.True(WaitFor(() => Status(form, 0) == "已安裝"));
                 string paused = App.PathOf("Download", "Iso", "國中國文大書二.zip"), big = App.PathOf("Download", "Iso", "國中國文大書.zip");

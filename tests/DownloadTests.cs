@@ -30,6 +30,14 @@ namespace MitaNex.Tests
             Call(form, "listView1_ItemActivate", list, EventArgs.Empty);
         }
 
+        // The book downloaded through a double-click, its row (the last) at 完成.
+        internal static void Downloaded(Form1 form, string name, string level = null)
+        {
+            Activate(form, name, level);
+            int row = Get<List<Panel>>(form, "panel_Download").Count - 1;
+            Assert.True(WaitFor(() => Status(form, row) == "完成"));
+        }
+
         internal static string Status(Form1 form, int row)
         {
             return Get<List<Label>>(form, "label_Status")[row].Text;
@@ -50,9 +58,7 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
+                Form1 form = SignedIn();
                 Activate(form, "國小國語一上.zip");
                 Assert.True(Get<Panel>(form, "panel_MainDownload").Visible);
                 Assert.Equal("下載中", Status(form, 0));
@@ -70,9 +76,7 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
+                Form1 form = SignedIn();
                 string file = App.PathOf("Download", "Iso", "國中國文大書.zip");
                 Activate(form, "國中國文大書.zip", "國中");
                 Assert.True(WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0, 30));
@@ -94,11 +98,8 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
-                Activate(form, "國小國語一上.zip");
-                Assert.True(WaitFor(() => Status(form, 0) == "完成"));
+                Form1 form = SignedIn();
+                Downloaded(form, "國小國語一上.zip");
                 Click(form, "btn_delete", 0);
                 Assert.False(File.Exists(App.PathOf("Download", "Iso", "國小國語一上.zip")));
                 Assert.False(Shown(form, 0));
@@ -111,11 +112,8 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
-                Activate(form, "國小國語一上.zip");
-                Assert.True(WaitFor(() => Status(form, 0) == "完成"));
+                Form1 form = SignedIn();
+                Downloaded(form, "國小國語一上.zip");
                 string content = App.PathOf("Download", "Ebook", "國小國語一上", "K1國語", "內容.txt");
 
                 Click(form, "btn_install", 0);
@@ -138,9 +136,7 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
+                Form1 form = SignedIn();
                 Activate(form, "國小國語一上.zip");
                 Activate(form, "國中國文一上.zip", "國中");
                 Assert.True(WaitFor(() => Status(form, 0) == "完成" && Status(form, 1) == "完成"));

@@ -225,6 +225,15 @@ namespace MitaNex.Tests
             return form;
         }
 
+        // A clean program folder, the program started and signed in.
+        public static Form1 SignedIn()
+        {
+            App.Reset();
+            Form1 form = Start();
+            SignIn(form);
+            return form;
+        }
+
         public static void SignIn(Form1 form)
         {
             Call(form, "Btn_Login_Click", null, EventArgs.Empty);

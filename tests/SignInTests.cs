@@ -20,9 +20,7 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
+                Form1 form = SignedIn();
                 Assert.Equal("王小明 老師\r\n您好～", Get<Label>(form, "label_TeacherName").Text);
                 TreeView tree = Get<TreeView>(form, "treeView1");
                 Assert.Equal(new[] { "學年度：", "學制：", "領域：", "產品：" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
@@ -68,9 +66,7 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
+                Form1 form = SignedIn();
                 TreeView tree = Get<TreeView>(form, "treeView1");
                 Func<string[]> books = () => Get<ListView>(form, "listView1").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
                 Action<int, string> click = (level, text) =>
@@ -138,9 +134,7 @@ namespace MitaNex.Tests
         {
             Run(() =>
             {
-                App.Reset();
-                Form1 form = Start();
-                SignIn(form);
+                Form1 form = SignedIn();
                 Assert.True(WaitFor(() => Get<WebBrowser>(form, "webBrowser1").Url.ToString().Contains("auth-logout")));
                 Call(form, "Btn_Logout_Click", null, EventArgs.Empty);
                 Assert.False((bool)Get(form, "Login_OK"));
