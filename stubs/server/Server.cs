@@ -2,8 +2,9 @@
 // sign-in page (login.example), the ad server (ads.example) and the OIDC sign-out (oidc.tanet.edu.tw).
 // It listens on 127.0.0.1 and answers HTTP proxy requests (the program runs with http_proxy pointing
 // here), serving a folder tree laid out as <root>/<host>/<path>. A folder named *.zip or *.iso is
-// served as that archive, packed when the server starts; so is downloads.example/Data03/Info03.xml,
-// the catalogue of the books under downloads.example/KNSHEDISC03, written with Form1's own encoding.
+// served as that archive, packed when the server starts with the dates of its files, so that every start
+// serves the same bytes; so is downloads.example/Data03/Info03.xml, the catalogue of the books under
+// downloads.example/KNSHEDISC03, written with Form1's own encoding.
 // Usage: server.exe <port> <root> [version, default V6]
 using System;
 using System.Collections.Generic;
@@ -58,11 +59,13 @@ static class Server
             {
                 foreach (string sub in Directory.GetDirectories(dir, "*", SearchOption.AllDirectories).OrderBy(d => d, StringComparer.Ordinal))
                 {
-                    zip.CreateEntry(Relative(dir, sub) + "/");
+                    zip.CreateEntry(Relative(dir, sub) + "/").LastWriteTime = Directory.GetLastWriteTime(sub);
                 }
                 foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
                 {
-                    using (Stream entry = zip.CreateEntry(Relative(dir, file)).Open())
+                    ZipArchiveEntry added = zip.CreateEntry(Relative(dir, file));
+                    added.LastWriteTime = File.GetLastWriteTime(file);
+                    using (Stream entry = added.Open())
                     {
                         byte[] content = File.ReadAllBytes(file);
                         entry.Write(content, 0, content.Length);
@@ -76,18 +79,36 @@ static class Server
     static byte[] Iso(string dir)
     {
         CDBuilder builder = new CDBuilder { UseJoliet = true, VolumeIdentifier = "BOOK" };
+        BuildDirectoryMember member = null;
         foreach (string sub in Directory.GetDirectories(dir, "*", SearchOption.AllDirectories))
         {
-            builder.AddDirectory(Relative(dir, sub).Replace('/', '\\'));
+            (member = builder.AddDirectory(Relative(dir, sub).Replace('/', '\\'))).CreationTime = Directory.GetLastWriteTimeUtc(sub);
         }
         foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
         {
-            builder.AddFile(Relative(dir, file).Replace('/', '\\'), File.ReadAllBytes(file));
+            (member = builder.AddFile(Relative(dir, file).Replace('/', '\\'), File.ReadAllBytes(file))).CreationTime = File.GetLastWriteTimeUtc(file);
         }
+
+        // The builder stamps the root folder and the volume descriptors (sectors 16 and 17: the root's record,
+        // created, modified, effective) with the time of building; they take the packed folder's time instead.
+        DateTime time = Directory.GetLastWriteTimeUtc(dir);
+        BuildDirectoryInfo root = member.Parent;
+        while (root.Parent != root) root = root.Parent;
+        root.CreationTime = time;
         using (MemoryStream ms = new MemoryStream())
         {
             builder.Build(ms);
-            return ms.ToArray();
+            byte[] iso = ms.ToArray();
+            byte[] recorded = { (byte)(time.Year - 1900), (byte)time.Month, (byte)time.Day, (byte)time.Hour, (byte)time.Minute, (byte)time.Second, 0 };
+            byte[] stamp = Encoding.ASCII.GetBytes(time.ToString("yyyyMMddHHmmss00", CultureInfo.InvariantCulture) + "\0");
+            foreach (int descriptor in new[] { 0x8000, 0x8800 })
+            {
+                recorded.CopyTo(iso, descriptor + 156 + 18);
+                stamp.CopyTo(iso, descriptor + 813);
+                stamp.CopyTo(iso, descriptor + 830);
+                stamp.CopyTo(iso, descriptor + 864);
+            }
+            return iso;
         }
     }
 
