@@ -767,6 +767,7 @@ namespace EllaLio
             catch
             {
                 Directory.Delete(ExtractTargetDir, true);
+                Environment.Exit(1);
             }
         }
 
@@ -1393,7 +1394,7 @@ namespace EllaLio
         {
             foreach (string item in DownloadIniList)
             {
-                if (item.IndexOf(FileName) >= 0) //已在下載清單中
+                if (item.StartsWith(FileName + ",")) //已在下載清單中
                 {
                     return;
                 }
@@ -1645,6 +1646,7 @@ namespace EllaLio
                 SevenZipBase.SetLibraryPath(SevenZipDllPath);
                 SevenZipExtractor extractor = new SevenZipExtractor(DefaultSaveDir + "\\" + label_FileName[index].Text);
                 int fileCount = extractor.ArchiveFileData.Count;
+                extractor.Dispose();
                 progressbar[index].Maximum = fileCount;
                 progressbar[index].Value = fileCount;
             }
@@ -1764,7 +1766,7 @@ namespace EllaLio
                             panel_Download[index].BackColor = Color.LightBlue;
                             for (int i = 0; i < DownloadIniList.Count; i++)
                             {
-                                if (DownloadIniList[i].IndexOf(label_FileName[index].Text) >= 0)
+                                if (DownloadIniList[i].StartsWith(label_FileName[index].Text + ","))
                                 {
                                     DownloadIniList[i] = DownloadIniList[i].Substring(0, DownloadIniList[i].IndexOf(",")) + ",2";
                                     break;
@@ -1774,6 +1776,7 @@ namespace EllaLio
                             SevenZipBase.SetLibraryPath(SevenZipDllPath);
                             SevenZipExtractor extractor = new SevenZipExtractor(DefaultSaveDir + "\\" + label_FileName[index].Text);
                             int fileCount = extractor.ArchiveFileData.Count;
+                            extractor.Dispose();
                             progressbar[index].Maximum = fileCount;
                             progressbar[index].Value = fileCount;
                         }
@@ -1803,7 +1806,24 @@ namespace EllaLio
                 {
                     try
                     {
-                        if (process_extract[index].HasExited)
+                        if (process_extract[index].HasExited && process_extract[index].ExitCode != 0) //安裝失敗
+                        {
+                            FileIniList.Remove((string)label_FileName[index].Tag);
+                            btn_delete[index].Enabled = true;
+                            btn_install[index].Enabled = true;
+                            progressbar[index].Value = progressbar[index].Maximum;
+                            label_Status[index].Text = "完成";
+                            panel_Download[index].BackColor = Color.LightBlue;
+                            for (int i = 0; i < DownloadIniList.Count; i++)
+                            {
+                                if (DownloadIniList[i].StartsWith(label_FileName[index].Text + ","))
+                                {
+                                    DownloadIniList[i] = DownloadIniList[i].Substring(0, DownloadIniList[i].IndexOf(",")) + ",2";
+                                    break;
+                                }
+                            }
+                        }
+                        else if (process_extract[index].HasExited)
                         {
                             Log(TeacherID, label_FileName[index].Text, "安裝成功");
                             if (!FileIniList.Contains((string)label_FileName[index].Tag))
@@ -1824,7 +1844,7 @@ namespace EllaLio
                             label_Status[index].Text = "已安裝";
                             for (int i = 0; i < DownloadIniList.Count; i++)
                             {
-                                if (DownloadIniList[i].IndexOf(label_FileName[index].Text) >= 0)
+                                if (DownloadIniList[i].StartsWith(label_FileName[index].Text + ","))
                                 {
                                     DownloadIniList[i] = DownloadIniList[i].Substring(0, DownloadIniList[i].IndexOf(",")) + ",3";
                                     break;
@@ -1856,7 +1876,7 @@ namespace EllaLio
                         label_Speed[index].Text = "0KB / sec";
                         for (int i = 0; i < DownloadIniList.Count; i++)
                         {
-                            if (DownloadIniList[i].IndexOf(label_FileName[index].Text) >= 0)
+                            if (DownloadIniList[i].StartsWith(label_FileName[index].Text + ","))
                             {
                                 DownloadIniList[i] = DownloadIniList[i].Substring(0, DownloadIniList[i].IndexOf(",")) + ",1";
                                 break;
@@ -1877,7 +1897,7 @@ namespace EllaLio
                         label_Status[index].Text = "下載中";
                         for (int i = 0; i < DownloadIniList.Count; i++)
                         {
-                            if (DownloadIniList[i].IndexOf(label_FileName[index].Text) >= 0)
+                            if (DownloadIniList[i].StartsWith(label_FileName[index].Text + ","))
                             {
                                 DownloadIniList[i] = DownloadIniList[i].Substring(0, DownloadIniList[i].IndexOf(",")) + ",0";
                                 break;
@@ -1957,7 +1977,7 @@ namespace EllaLio
                     int removeIndex = -1;
                     for (int i = 0; i < DownloadIniList.Count; i++)
                     {
-                        if (DownloadIniList[i].IndexOf(label_FileName[index].Text) >= 0)
+                        if (DownloadIniList[i].StartsWith(label_FileName[index].Text + ","))
                         {
                             removeIndex = i;
                             break;
@@ -2343,7 +2363,7 @@ namespace EllaLio
                         process_extract[i].Kill();
                         for (int j = 0; j < DownloadIniList.Count; j++)
                         {
-                            if (DownloadIniList[j].IndexOf(label_FileName[i].Text) >= 0)
+                            if (DownloadIniList[j].StartsWith(label_FileName[i].Text + ","))
                             {
                                 DownloadIniList[j] = DownloadIniList[j].Substring(0, DownloadIniList[j].IndexOf(",")) + ",2";
                                 break;
@@ -2598,7 +2618,7 @@ namespace EllaLio
                         {
                             FileInfo fi = new FileInfo(DefaultSaveDir + "\\" + values[2]);
                             UpdateProgressIndex = Convert.ToInt32(values[1]);
-                            BW_UpdateProgress.ReportProgress(Convert.ToInt32(fi.Length / 1024));
+                            BW_UpdateProgress.ReportProgress(Convert.ToInt32(fi.Length / 1024), UpdateProgressIndex);
                         }
                     }
                     else if (values[0] == "E")
@@ -2609,7 +2629,7 @@ namespace EllaLio
                             DirectoryInfo di = new DirectoryInfo(installDir);
                             int count = di.GetFiles("*", SearchOption.AllDirectories).Length + di.GetDirectories("*", SearchOption.AllDirectories).Length;
                             UpdateProgressIndex = Convert.ToInt32(values[1]);
-                            BW_UpdateProgress.ReportProgress(count);
+                            BW_UpdateProgress.ReportProgress(count, UpdateProgressIndex);
                         }
                     }
                     Thread.Sleep(100);
@@ -2624,8 +2644,8 @@ namespace EllaLio
         {
             try
             {
-                progressbar[UpdateProgressIndex].Value = e.ProgressPercentage;
-                progressbar[UpdateProgressIndex].Refresh();
+                progressbar[(int)e.UserState].Value = e.ProgressPercentage;
+                progressbar[(int)e.UserState].Refresh();
             }
             catch
             {
@@ -2728,7 +2748,7 @@ namespace EllaLio
                     btn_delete[i].Enabled = true;
                     for (int j = 0; j < DownloadIniList.Count; j++)
                     {
-                        if (DownloadIniList[j].IndexOf(label_FileName[i].Text) >= 0)
+                        if (DownloadIniList[j].StartsWith(label_FileName[i].Text + ","))
                         {
                             DownloadIniList[j] = DownloadIniList[j].Substring(0, DownloadIniList[j].IndexOf(",")) + ",2";
                             break;

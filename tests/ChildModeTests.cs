@@ -80,6 +80,9 @@ namespace MitaNex.Tests
 
                 Assert.Equal(0, App.Child(Extract(iso, App.PathOf("Download", "Ebook", "國小題庫"))));
                 Assert.Equal("國小題庫\n", File.ReadAllText(App.PathOf("Download", "Ebook", "國小題庫", "內容.txt")));
+
+                File.WriteAllText(zip, "not an archive");
+                Assert.NotEqual(0, App.Child(Extract(zip, App.PathOf("Download", "Ebook", "國中國文一上"))));
             });
         }
     }

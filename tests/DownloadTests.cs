@@ -128,6 +128,12 @@ namespace MitaNex.Tests
                 Assert.Equal("安裝中", Status(form, 0));
                 Assert.True(WaitFor(() => Status(form, 0) == "已安裝"));
                 Assert.True(File.Exists(content));
+
+                File.WriteAllText(App.PathOf("Download", "Iso", "國小國語一上.zip"), "not an archive");
+                Click(form, "btn_install", 0);
+                Assert.True(WaitFor(() => Status(form, 0) != "安裝中"));
+                Assert.Equal("完成", Status(form, 0));
+                Assert.Equal(new[] { "國小國語一上.zip,2" }, Form1.DownloadIniList);
             });
         }
 

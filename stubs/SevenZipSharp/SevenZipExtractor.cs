@@ -1,6 +1,7 @@
 // Stand-in for the SevenZipSharp library (the 7-Zip wrapper), with only the members Form1 calls.
 // It unpacks the two kinds of archive the catalogue lists: .zip through System.IO.Compression,
 // .iso through DiscUtils.Iso9660. The 7-Zip library named by SetLibraryPath is not loaded.
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -19,7 +20,7 @@ namespace SevenZip
         }
     }
 
-    public sealed class SevenZipExtractor : SevenZipBase
+    public sealed class SevenZipExtractor : SevenZipBase, IDisposable
     {
         private readonly string archiveFullName;
 
@@ -73,6 +74,11 @@ namespace SevenZip
         {
             int version = entry.LastIndexOf(';');
             return (version > 0 ? entry.Substring(0, version) : entry).TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar);
+        }
+
+        // Each call above opens and closes the archive: nothing is held between calls.
+        public void Dispose()
+        {
         }
 
         public void ExtractArchive(string directory)
