@@ -79,7 +79,7 @@ namespace EllaLio
 
         int DownloadingCnt = 0;
         List<string[]> DLingList = new List<string[]>(); //所有下載中檔案:網路位置,本機存檔路徑,檔案總大小,downloader編號
-        string[] itme = new string[4];
+        string[] levelNames = new string[4];
 
         string[] SizeUnit = new string[] { "bytes", "KB", "MB", "GB", "TB" };
 
@@ -112,7 +112,7 @@ namespace EllaLio
         int UnzipLengthIndex = 0;
 
         [DllImport("wininet")]
-        public extern static bool InternetGetConnectedState(out int conState, int reder);
+        public extern static bool InternetGetConnectedState(out int conState, int reserved);
 
         private static string ImageLastModified = "";
         private static string ImageCurrent = "";
@@ -2152,18 +2152,18 @@ namespace EllaLio
         private void TreeView_init_()
         {
             treeView1.Nodes.Clear();
-            itme[0] = "";
-            itme[1] = "";
-            itme[2] = "";
-            itme[3] = "";
+            levelNames[0] = "";
+            levelNames[1] = "";
+            levelNames[2] = "";
+            levelNames[3] = "";
             foreach (string path in FtpDirList)
             {
                 string[] dirs = path.Replace(DefaultFtpDir + "/", "").Split("/".ToCharArray());
                 for (int i = 0; i < 4; i++)
                 {
-                    if (itme[i].IndexOf(dirs[i]) < 0)
+                    if (levelNames[i].IndexOf(dirs[i]) < 0)
                     {
-                        itme[i] = itme[i] + dirs[i] + ",";
+                        levelNames[i] = levelNames[i] + dirs[i] + ",";
                     }
                 }
             }
@@ -2174,7 +2174,7 @@ namespace EllaLio
                 {
                     break;
                 }
-                string[] names = itme[i].Split(",".ToCharArray());
+                string[] names = levelNames[i].Split(",".ToCharArray());
                 treeView1.Nodes.Add(names[0], names[0], "collapse");
                 foreach (string name in names)
                 {
