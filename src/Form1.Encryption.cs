@@ -18,10 +18,8 @@ namespace EllaLio
     {
         public static string aesEncrypt_timeout(string SourceStr, string Key, string IV)
         {
-            string SourceStr_check = "#time#";
-            DateTime time = DateTime.Now;
-            time = time.AddMinutes(1);
-            SourceStr = SourceStr_check + time.ToString() + "#end#" + SourceStr;
+            DateTime time = DateTime.Now.AddMinutes(1);
+            SourceStr = "#time#" + time.ToString() + "#end#" + SourceStr;
             string Ret = "";
             try
             {
@@ -109,9 +107,7 @@ namespace EllaLio
                         Ret = UTF8Encoding.UTF8.GetString(mStream.ToArray());
                     }
                 }
-                DateTime time;
-                time = new DateTime();
-                time = Convert.ToDateTime(Ret.Substring(6, Ret.IndexOf("#end#") - 6));
+                DateTime time = Convert.ToDateTime(Ret.Substring(6, Ret.IndexOf("#end#") - 6));
                 if (DateTime.Compare(time, DateTime.Now) < 0)
                 {
                     Ret = "";

@@ -332,18 +332,16 @@ namespace EllaLio
 
             public void HttpDownloadFile(string SourceURL, string TargetPath)
             {
-                int bufferSize = 2048;
                 FileStream localFileStream = null;
-                string LocalPath = TargetPath;
                 FileInfo fi = new FileInfo(TargetPath);
                 if (fi.Exists)
                 {
                     fi.Delete();
-                    localFileStream = new FileStream(TargetPath, FileMode.Create); ;
+                    localFileStream = new FileStream(TargetPath, FileMode.Create);
                 }
                 else
                 {
-                    localFileStream = new FileStream(TargetPath, FileMode.Create); ;
+                    localFileStream = new FileStream(TargetPath, FileMode.Create);
                 }
                 try
                 {
@@ -362,7 +360,7 @@ namespace EllaLio
                     localFileStream.Flush();
                     localFileStream.Close();
                 }
-                catch (Exception e)
+                catch
                 {
                     localFileStream.Close();
                 }
@@ -370,10 +368,8 @@ namespace EllaLio
 
             public void HttpDownloadFile_cont(string SourceURL, string TargetPath) //續傳
             {
-                int bufferSize = 2048;
                 FileStream localFileStream = null;
                 long length = 0;
-                string LocalPath = TargetPath;
                 FileInfo fi = new FileInfo(TargetPath);
                 if (fi.Exists)
                 {
@@ -410,7 +406,7 @@ namespace EllaLio
                     localFileStream.Flush();
                     localFileStream.Close();
                 }
-                catch (Exception e)
+                catch
                 {
                     localFileStream.Close();
                 }
@@ -418,18 +414,16 @@ namespace EllaLio
 
             public void HttpDownloadFile_simple(string SourceURL, string TargetPath)
             {
-                int bufferSize = 2048;
                 FileStream localFileStream = null;
-                string LocalPath = TargetPath;
                 FileInfo fi = new FileInfo(TargetPath);
                 if (fi.Exists)
                 {
                     fi.Delete();
-                    localFileStream = new FileStream(TargetPath, FileMode.Create); ;
+                    localFileStream = new FileStream(TargetPath, FileMode.Create);
                 }
                 else
                 {
-                    localFileStream = new FileStream(TargetPath, FileMode.Create); ;
+                    localFileStream = new FileStream(TargetPath, FileMode.Create);
                 }
                 try
                 {
@@ -448,7 +442,7 @@ namespace EllaLio
                     localFileStream.Flush();
                     localFileStream.Close();
                 }
-                catch (Exception e)
+                catch
                 {
                     localFileStream.Close();
                 }
@@ -596,7 +590,6 @@ namespace EllaLio
                     ftpRequest.Method = WebRequestMethods.Ftp.GetFileSize;
                     ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
                     ftpStream = ftpResponse.GetResponseStream();
-                    StreamReader sr = new StreamReader(ftpStream);
                     ftpResponse.Close();
                     ftpRequest = null;
                     return ftpResponse.ContentLength;
@@ -1419,7 +1412,7 @@ namespace EllaLio
             label_FileName.Add(new Label());
             panel_Download[index].Controls.Add(label_FileName[index]);
             label_FileName[index].AutoSize = true;
-            label_FileName[index].Font = new Font("微軟正黑體", 13F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            label_FileName[index].Font = new Font("微軟正黑體", 13F, FontStyle.Bold, GraphicsUnit.Point, 136);
             label_FileName[index].ForeColor = Color.Black;
             label_FileName[index].Location = new Point(30, 9);
             label_FileName[index].Size = new Size(173, 17);
@@ -1449,7 +1442,7 @@ namespace EllaLio
             panel_Download[index].Controls.Add(label_Progress[index]);
             label_Progress[index].Location = new Point(30, 58);
             label_Progress[index].Size = new Size(400, 22);
-            label_Progress[index].Font = new Font("微軟正黑體", 11F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            label_Progress[index].Font = new Font("微軟正黑體", 11F, FontStyle.Bold, GraphicsUnit.Point, 136);
             label_Progress[index].Text = "0MB / " + totalSize.ToString("#0.0") + SizeUnit[unit];
             label_Progress[index].TextAlign = ContentAlignment.MiddleRight;
 
@@ -1457,14 +1450,14 @@ namespace EllaLio
             panel_Download[index].Controls.Add(label_Speed[index]);
             label_Speed[index].Location = new Point(435, 35);
             label_Speed[index].Size = new Size(85, 22);
-            label_Speed[index].Font = new Font("微軟正黑體", 8F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            label_Speed[index].Font = new Font("微軟正黑體", 8F, FontStyle.Bold, GraphicsUnit.Point, 136);
             label_Speed[index].Text = "0KB / sec";
             label_Speed[index].TextAlign = ContentAlignment.MiddleLeft;
             label_Speed[index].Tag = "0";
 
             label_Status.Add(new Label());
             panel_Download[index].Controls.Add(label_Status[index]);
-            label_Status[index].Font = new Font("微軟正黑體", 13F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            label_Status[index].Font = new Font("微軟正黑體", 13F, FontStyle.Bold, GraphicsUnit.Point, 136);
             label_Status[index].Location = new Point(590, 0);
             label_Status[index].Size = new Size(66, 85);
             label_Status[index].Text = "下載中";
@@ -1532,7 +1525,7 @@ namespace EllaLio
             label_FileName.Add(new Label());
             panel_Download[index].Controls.Add(label_FileName[index]);
             label_FileName[index].AutoSize = true;
-            label_FileName[index].Font = new Font("微軟正黑體", 13F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            label_FileName[index].Font = new Font("微軟正黑體", 13F, FontStyle.Bold, GraphicsUnit.Point, 136);
             label_FileName[index].ForeColor = Color.Black;
             label_FileName[index].Location = new Point(30, 9);
             label_FileName[index].Size = new Size(173, 17);
@@ -1578,7 +1571,7 @@ namespace EllaLio
             panel_Download[index].Controls.Add(label_Progress[index]);
             label_Progress[index].Location = new Point(30, 58);
             label_Progress[index].Size = new Size(400, 22);
-            label_Progress[index].Font = new Font("微軟正黑體", 11F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            label_Progress[index].Font = new Font("微軟正黑體", 11F, FontStyle.Bold, GraphicsUnit.Point, 136);
             if (status == "下載" || status == "暫停")
             {
                 label_Progress[index].Text = doneSize.ToString("#0.0") + SizeUnit[doneUnit] + " / " + totalSize.ToString("#0.0") + SizeUnit[totalUnit];
@@ -1593,14 +1586,14 @@ namespace EllaLio
             panel_Download[index].Controls.Add(label_Speed[index]);
             label_Speed[index].Location = new Point(435, 35);
             label_Speed[index].Size = new Size(85, 22);
-            label_Speed[index].Font = new Font("微軟正黑體", 8F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            label_Speed[index].Font = new Font("微軟正黑體", 8F, FontStyle.Bold, GraphicsUnit.Point, 136);
             label_Speed[index].Text = "0KB / sec";
             label_Speed[index].TextAlign = ContentAlignment.MiddleLeft;
             label_Speed[index].Tag = "0";
 
             label_Status.Add(new Label());
             panel_Download[index].Controls.Add(label_Status[index]);
-            label_Status[index].Font = new Font("微軟正黑體", 13F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            label_Status[index].Font = new Font("微軟正黑體", 13F, FontStyle.Bold, GraphicsUnit.Point, 136);
             label_Status[index].Location = new Point(590, 0);
             label_Status[index].Size = new Size(66, 85);
             if (status == "下載")
@@ -2556,7 +2549,7 @@ namespace EllaLio
             {
                 string url = LogURL + UserID + "%23%23%23" + BookID + "%23%23%23" + Action;
                 Uri uri = new Uri(url);
-                url = uri.AbsoluteUri.ToString();
+                url = uri.AbsoluteUri;
                 webBrowser_log.Navigate(url);
             }
         }
@@ -2948,7 +2941,7 @@ namespace EllaLio
                     panel_AD.Controls.Add(this.label_AD);
                     this.label_AD.AutoSize = true;
                     this.label_AD.Location = new System.Drawing.Point(1008, 0);
-                    this.label_AD.Font = new System.Drawing.Font("微軟正黑體", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+                    this.label_AD.Font = new System.Drawing.Font("微軟正黑體", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 136);
                     this.label_AD.BackColor = System.Drawing.Color.Transparent;
                     this.label_AD.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
                     this.label_AD.Text = "";
